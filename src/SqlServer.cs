@@ -50,7 +50,6 @@ namespace telraVik.ShortUrl
             cnSQL.Open();
             string iReturn = cmdSQL.ExecuteScalar().ToString();
 
-            cmdSQL.ExecuteNonQuery();
             cnSQL.Close();
 
             return iReturn;
