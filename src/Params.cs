@@ -14,7 +14,7 @@ namespace telraVik.ShortUrl
         }
 
         /// <summary>
-        /// Non-binary values are sent as strings, so SQL Server converts them to the column type.
+        /// Non-binary values are sent as strings, null as NULL, so SQL Server converts them to the column type.
         /// </summary>
         public void Add(string sName, object oValue)
         {
@@ -33,7 +33,7 @@ namespace telraVik.ShortUrl
             }
             else
             {
-                _params.Add(new SqlParameter(sName, oValue.ToString()));
+                _params.Add(new SqlParameter(sName, (object)oValue?.ToString() ?? System.DBNull.Value));
             }
         }
 

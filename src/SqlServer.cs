@@ -33,7 +33,7 @@ namespace telraVik.ShortUrl
         {
             SqlParameter[] newParams = arrParams.ToArray();
 
-            System.Data.SqlClient.SqlConnection cnSQL = new System.Data.SqlClient.SqlConnection(ConnectionString);
+            using System.Data.SqlClient.SqlConnection cnSQL = new System.Data.SqlClient.SqlConnection(ConnectionString);
             System.Data.SqlClient.SqlCommand cmdSQL = new System.Data.SqlClient.SqlCommand(strSQL, cnSQL);
             cmdSQL.CommandType = CommandType.Text;
 
@@ -48,7 +48,7 @@ namespace telraVik.ShortUrl
             }
 
             cnSQL.Open();
-            string iReturn = cmdSQL.ExecuteScalar().ToString();
+            string iReturn = Convert.ToString(cmdSQL.ExecuteScalar());
 
             cnSQL.Close();
 
@@ -110,7 +110,7 @@ namespace telraVik.ShortUrl
             // scope, so ExecuteScalar returns the new row's key.
             strSQL = strSQL + "; SELECT SCOPE_IDENTITY() AS NewID;";
 
-            SqlConnection cnSQL = new SqlConnection(ConnectionString);
+            using SqlConnection cnSQL = new SqlConnection(ConnectionString);
             SqlCommand cmdSQL = new SqlCommand(strSQL, cnSQL);
             cmdSQL.CommandType = CommandType.Text;
 
@@ -131,7 +131,7 @@ namespace telraVik.ShortUrl
             int iReturn = 0;
             // A value that does not parse as Int32 (for example a decimal like "12.0") leaves the
             // result at 0.
-            Int32.TryParse(oReturn.ToString(), out iReturn);
+            Int32.TryParse(Convert.ToString(oReturn), out iReturn);
 
             return iReturn;
         }

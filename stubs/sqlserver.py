@@ -13,7 +13,7 @@ class Request:
         return struct.unpack('<' + fmt, b)[0] if fmt else b
     def value(self):
         t = self.take(1)[0]
-        if t == 0xE7: self.take(2 + 5); return self.take(self.take(2, 'H')).decode('utf-16le')  # nvarchar
+        if t == 0xE7: self.take(2 + 5); n = self.take(2, 'H'); return None if n == 0xFFFF else self.take(n).decode('utf-16le')  # nvarchar
         if t == 0x22: self.take(4); return self.take(self.take(4, 'I'))  # image
         raise ValueError('parameter type 0x%02X' % t)
 
@@ -81,14 +81,14 @@ class Client(socketserver.BaseRequestHandler):
         out = b'\x81' + struct.pack('<H', len(description)); kinds = []
         for i, column in enumerate(description):
             seen = {type(row[i]) for row in rows} - {type(None)}
-            kind = int if seen == {int} else float if seen and seen <= {int, float} else bytes if seen == {bytes} else str
+            kind = int if seen == {int} else bytes if seen == {bytes} else str
             kinds.append(kind)
-            out += struct.pack('<IH', 0, 1) + {int: b'\x26\x08', float: b'\x6d\x08', bytes: b'\xa5\xff\xff',
+            out += struct.pack('<IH', 0, 1) + {int: b'\x26\x08', bytes: b'\xa5\xff\xff',
                                                str: b'\xe7\xff\xff\x09\x04\xd0\x00\x34'}[kind] + bvar(column[0])
         for row in rows:
             out += b'\xd1'
             for kind, v in zip(kinds, row):
-                if kind in (int, float): out += b'\0' if v is None else b'\x08' + struct.pack('<q' if kind is int else '<d', v)
+                if kind is int: out += b'\0' if v is None else b'\x08' + struct.pack('<q', v)
                 else: out += plp(None if v is None else v if kind is bytes else str(v).encode('utf-16le'))
         return out
 

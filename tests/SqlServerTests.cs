@@ -1,3 +1,4 @@
+using System.Data.SqlClient;
 using Xunit;
 
 namespace telraVik.ShortUrl
@@ -23,18 +24,11 @@ namespace telraVik.ShortUrl
         {
             CreateTable("ScalarUrls");
 
-            Assert.Equal("1", SqlServer.Scalar("SELECT COUNT(*) FROM ScalarUrls"));
-            Assert.Equal("0", SqlServer.Scalar("SELECT Hits FROM ScalarUrls WHERE Code = @Code", Code("a")));
-        }
-
-        [Fact]
-        public void ScalarRunsItsStatementOnce()
-        {
-            CreateTable("CounterUrls");
-
-            SqlServer.Scalar("UPDATE CounterUrls SET Hits = Hits + 1; SELECT Hits FROM CounterUrls");
-
-            Assert.Equal("1", SqlServer.Scalar("SELECT Hits FROM CounterUrls"));
+            Assert.Throws<SqlException>(() => SqlServer.Scalar("SELECT * FROM Missing"));
+            Assert.Throws<SqlException>(() => SqlServer.Execute("SELECT * FROM Missing"));
+            Assert.Equal("1", SqlServer.Scalar("UPDATE ScalarUrls SET Hits = Hits + 1; SELECT Hits FROM ScalarUrls"));
+            Assert.Equal("1", SqlServer.Scalar("SELECT Hits FROM ScalarUrls WHERE Code = @Code", Code("a")));
+            Assert.Equal("", SqlServer.Scalar("SELECT Hits FROM ScalarUrls WHERE Code = @Code", Code("z")));
         }
 
         [Fact]
@@ -53,8 +47,9 @@ namespace telraVik.ShortUrl
             CreateTable("NewUrls");
 
             Assert.Equal(2, SqlServer.Execute("INSERT INTO NewUrls (Code) VALUES (@Code)", Code("b"), true));
-            Assert.Equal(3, SqlServer.Execute("INSERT INTO NewUrls (Code) VALUES (@Code)", Code("c"), true));
+            Assert.Equal(3, SqlServer.Execute("INSERT INTO NewUrls (Code) VALUES (@Code)", Code(null), true));
             Assert.Equal(0, SqlServer.Execute("UPDATE NewUrls SET Hits = 1 WHERE Code = @Code", Code("a"), true));
+            Assert.Equal(0, SqlServer.Execute("SELECT Id FROM NewUrls WHERE Code = @Code", Code(""), true));
         }
 
         [Fact]
