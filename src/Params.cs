@@ -28,7 +28,7 @@ namespace telraVik.ShortUrl
                 // Binary values must be byte arrays; the parameter size is set to their length.
                 byte[] oBinary = (byte[])oValue;
 
-                System.Data.SqlClient.SqlParameter param = new System.Data.SqlClient.SqlParameter(sName, SqlDbType.Image, oBinary.Length, ParameterDirection.Input, false, 0, 0, null, DataRowVersion.Current, oBinary);
+                SqlParameter param = new SqlParameter(sName, SqlDbType.Image, oBinary.Length, ParameterDirection.Input, false, 0, 0, null, DataRowVersion.Current, oBinary);
                 _params.Add(param);
             }
             else

@@ -33,8 +33,8 @@ namespace telraVik.ShortUrl
         {
             SqlParameter[] newParams = arrParams.ToArray();
 
-            using System.Data.SqlClient.SqlConnection cnSQL = new System.Data.SqlClient.SqlConnection(ConnectionString);
-            System.Data.SqlClient.SqlCommand cmdSQL = new System.Data.SqlClient.SqlCommand(strSQL, cnSQL);
+            using SqlConnection cnSQL = new SqlConnection(ConnectionString);
+            SqlCommand cmdSQL = new SqlCommand(strSQL, cnSQL);
             cmdSQL.CommandType = CommandType.Text;
 
             // Parameter objects are added in the order they were collected; named parameters in
