@@ -48,11 +48,11 @@ namespace telraVik.ShortUrl
             }
 
             cnSQL.Open();
-            string iReturn = Convert.ToString(cmdSQL.ExecuteScalar());
+            string strReturn = Convert.ToString(cmdSQL.ExecuteScalar());
 
             cnSQL.Close();
 
-            return iReturn;
+            return strReturn;
         }
 
         static public DataTable Recordset(string strSQL)
