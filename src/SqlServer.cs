@@ -96,12 +96,12 @@ namespace telraVik.ShortUrl
         {
             Params arrParams = new Params();
 
-            int iReturn = SqlServer.Execute(strSQL, arrParams, true);
+            SqlServer.Execute(strSQL, arrParams, true);
         }
 
         static public void Execute(string strSQL, Params arrParams)
         {
-            int iReturn = SqlServer.Execute(strSQL, arrParams, true);
+            SqlServer.Execute(strSQL, arrParams, true);
         }
 
         static public int Execute(string strSQL, Params arrParams, bool ReturnID)
