@@ -49,9 +49,7 @@ namespace telraVik.ShortUrl
         {
             get
             {
-                object[] arrParams = _params.ToArray();
-
-                return arrParams[index];
+                return _params.ToArray()[index];
             }
         }
 
